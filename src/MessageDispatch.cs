@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Networking;
 
 /// <summary>
 /// Maps server message names to in-game message names and wraps typed payloads before queueing them

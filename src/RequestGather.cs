@@ -2,10 +2,8 @@ using System;
 using System.Runtime.ConstrainedExecution;
 using Best.HTTP;
 using Best.HTTP.Request.Upload;
-using DG.Tweening.Plugins.Core.PathCore;
 using Newtonsoft.Json;
 using UnityEngine;
-using UnityEngine.Networking;
 
 /// <summary>
 /// An HTTP failure as a status code and message; code 0 means no response was received.
