@@ -47,9 +47,11 @@ namespace Tests
         }
 
         /// <summary>Picks Truffles (blue) and Lollipops (red), starts, and waits for the level to be built.</summary>
-        public static void StartMatch(string scene = "Sweet")
+        public static void StartMatch(MapStyle style = MapStyle.Length)
         {
             Home();
+            Game.mapStyle = style;
+            var scene = style == MapStyle.Length ? "Sweet" : style.ToString();
             Pick("BlueTeam", 1);
             Pick("RedTeam", 0);
             ClickStart();
