@@ -171,7 +171,9 @@ namespace GameHost
             m.CellViewParent = Add<GridLayoutGroup>("Cells", m.MapView).transform;
             m.BornPointParent = Go("BornPoints", t).transform;
 
-            var cell = Add<MapCellPrefab>("CellTemplate", t, false);
+            // Templates are active under an inactive holder, so their copies come out active.
+            var templates = Go("Templates", t, false).transform;
+            var cell = Add<MapCellPrefab>("CellTemplate", templates);
             cell.Bg = Add<Image>("Bg", cell.transform);
             cell.AreaType = Add<TMP_Dropdown>("AreaType", cell.transform);
             cell.Shape = Add<TMP_Dropdown>("Shape", cell.transform);
@@ -179,7 +181,7 @@ namespace GameHost
                 new Color(0.9f, 0.8f, 0.5f), new Color(0.4f, 0.2f, 0.1f), new Color(0.8f, 0.5f, 0.9f) };
             m.CellPrefab = cell.gameObject;
 
-            var born = Add<BornPointView>("BornPointTemplate", t, false);
+            var born = Add<BornPointView>("BornPointTemplate", templates);
             born.Xinput = Add<TMP_InputField>("X", born.transform);
             born.Yinput = Add<TMP_InputField>("Y", born.transform);
             born.DeleteButton = Add<Button>("Delete", born.transform);
