@@ -61,6 +61,8 @@ public class LevelManager : MonoBehaviour
 
     void Awake()
     {
+        // Creates the pool, the audio manager and the request client that this scene's scripts use.
+        GameManager.Instance.Init();
 
         #region 装载地图 
 
@@ -265,12 +267,77 @@ public class LevelManager : MonoBehaviour
     //显示分数
     void UpdateScore()
     {
-   
+        // P1 is the blue team and P2 the red one; only cells with an object count.
+        P1Score = 0;
+        P2Score = 0;
+        for (int i = 0; i < mapCellGOs.Length; i++)
+        {
+            for (int j = 0; j < mapCellGOs[i].Length; j++)
+            {
+                var cell = mapCellGOs[i][j];
+                if (cell == null)
+                {
+                    continue;
+                }
+                if (cell.OwnershipStatus == OwnershipStatus.OwnershipBlue)
+                {
+                    P1Score++;
+                }
+                else if (cell.OwnershipStatus == OwnershipStatus.OwnershipRed)
+                {
+                    P2Score++;
+                }
+            }
+        }
+        levelPanelController.RefreshScoreUI(P1Score, P2Score);
     }
 
     //加载地图
     public void LoadLevel(Map map)
     {
+        // The previous level's map object takes its cells, players and bomb objects with it.
+        if (mapObjectParent != null)
+        {
+            Destroy(mapObjectParent);
+        }
+        players.Clear();
+        booms.Clear();
+        propDatas.Clear();
+
+        CurrentMap = map;
+        mapCells = map.MapCells;
+        mapWidth = map.Width;
+        mapLength = map.Length;
+        gameTime = map.TotalTime;
+        AreaShapeDic = MapAreaShapeDics[map.MapStyle];
+        mapObjectParent = new GameObject("Map");
+
+        // MapCells is [Width][Length]: cell [i][j] stands at (j, 0, i) with Pos (j, i).
+        mapCellGOs = new MapCellGameobject[mapWidth][];
+        for (int i = 0; i < mapWidth; i++)
+        {
+            mapCellGOs[i] = new MapCellGameobject[mapLength];
+            for (int j = 0; j < mapLength; j++)
+            {
+                GameObject go = LoadMapCell(mapCells[i][j]);
+                if (go == null)
+                {
+                    continue;
+                }
+                go.transform.localPosition = new Vector3(j, 0, i);
+                var cell = go.GetComponent<MapCellGameobject>();
+                if (cell == null)
+                {
+                    cell = go.AddComponent<MapCellGameobject>();
+                }
+                cell.Pos = new Vector2Int(j, i);
+                mapCellGOs[i][j] = cell;
+            }
+        }
+
+        LoadWall();
+        CreateCharacter();
+        LoadLevelFinish?.Invoke();
     }
 
     //切换监视视角
@@ -521,7 +588,21 @@ public class LevelManager : MonoBehaviour
     //炸弹检查
     public void CheckBoom()
     {
-      
+        for (int i = 0; i < booms.Count; i++)
+        {
+            booms[i].Update();
+            if (booms[i].CanBurst)
+            {
+                prepareBurstBoom.Add(booms[i]);
+            }
+        }
+
+        // Bursting removes the bomb from booms, so it runs after the loop above.
+        for (int i = 0; i < prepareBurstBoom.Count; i++)
+        {
+            BurstBoom(prepareBurstBoom[i]);
+        }
+        prepareBurstBoom.Clear();
     }
 
     private MapCellGameobject GetMapCell(Vector2Int pos)
@@ -537,7 +618,64 @@ public class LevelManager : MonoBehaviour
 
     //爆炸
     public void BurstBoom(Boom boom)
-    {}
+    {
+        // The bomb's cell and up to Range cells each way: the map's edge and a wall2 cell stop the
+        // fire before them, a mist cell (a box) breaks and stops it after itself.
+        burstArea.Clear();
+        burstArea.Add(boom.Pos);
+        Vector2Int[] dirs = { new Vector2Int(1, 0), new Vector2Int(-1, 0), new Vector2Int(0, 1), new Vector2Int(0, -1) };
+        foreach (var dir in dirs)
+        {
+            for (int r = 1; r <= boom.Range; r++)
+            {
+                var pos = new Vector2Int(boom.Pos.x + dir.x * r, boom.Pos.y + dir.y * r);
+                if (pos.x < 0 || pos.x >= mapLength || pos.y < 0 || pos.y >= mapWidth)
+                {
+                    break;
+                }
+                var data = mapCells[pos.y][pos.x];
+                if (data.AreaType == AreaType.wall2)
+                {
+                    break;
+                }
+                burstArea.Add(pos);
+                if (data.AreaType == AreaType.mist)
+                {
+                    var box = GetMapCell(pos);
+                    if (box != null)
+                    {
+                        box.DestroySelf();
+                    }
+                    mapCellGOs[pos.y][pos.x] = null;
+                    data.AreaType = AreaType.Normal;
+                    break;
+                }
+            }
+        }
+
+        // P1 is the blue team, as in CreateCharacter.
+        var ownership = boom.Owner.teamType == TeamType.P1 ? OwnershipStatus.OwnershipBlue : OwnershipStatus.OwnershipRed;
+        foreach (var pos in burstArea)
+        {
+            var cell = GetMapCell(pos);
+            if (cell != null)
+            {
+                cell.UpdateState(ownership);
+            }
+        }
+
+        foreach (var player in players)
+        {
+            if (burstArea.Contains(player.Pos))
+            {
+                player.Hit();
+            }
+        }
+
+        DestroyProp(boom.PropData);
+        audioManager.PlayBoom();
+        RemoveBoom(boom);
+    }
 
     //移除炸弹
     public void RemoveBoom(Boom boom)

@@ -406,7 +406,12 @@ public class LevelPanelController : MonoBehaviour
         SetSliderValue(v);
     }
 
+    /// <summary>
+    /// The final share and a toast naming the winner; P1 is the blue team.
+    /// </summary>
     public void ShowResult(int p1, int p2)
     {
+        RefreshScoreUI(p1, p2);
+        GameManager.Instance.ToastManager.ShowToast(p1 > p2 ? "蓝方胜利" : p1 < p2 ? "红方胜利" : "平局");
     }
 }
