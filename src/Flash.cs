@@ -4,8 +4,7 @@ using System.Linq;
 using UnityEngine;
 
 /// <summary>
-/// Meshes are only re-enabled once timeCount reaches TotalTime, and nothing shown ever advances
-/// timeCount.
+/// Meshes are only re-enabled once timeCount, advanced every frame, reaches TotalTime.
 /// </summary>
 public class Flash : MonoBehaviour
 {
@@ -23,6 +22,7 @@ public class Flash : MonoBehaviour
 
     private void Update()
     {
+        timeCount += Time.deltaTime;
         if(timeCount < TotalTime)
         {
             return;

@@ -32,7 +32,7 @@ public class TakePhoto : MonoBehaviour
             // 然后将这些纹理数据，成一个png图片文件  
             byte[] bytes = texture2D.EncodeToPNG();
             // The file name is the milliseconds since the Unix epoch in UTC.
-            File.WriteAllBytes(Application.dataPath +(System.DateTime.UtcNow- new System.DateTime(1970,1,1,0,0,0,0)).TotalMilliseconds.ToString()+ ".png", bytes);
+            File.WriteAllBytes(Application.dataPath + "/" +(System.DateTime.UtcNow- new System.DateTime(1970,1,1,0,0,0,0)).TotalMilliseconds.ToString()+ ".png", bytes);
         }
     }
 }
