@@ -31,8 +31,6 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object => Engine.Instantiate(original, null, false, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Engine.Instantiate(original, parent, false, null);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
-            Engine.Instantiate(original, parent, worldPositionStays, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             Engine.Instantiate(original, null, false, (position, rotation));
 
@@ -148,7 +146,7 @@ namespace UnityEngine
         public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform parentT;
         internal readonly List<Transform> children = new();
@@ -160,7 +158,6 @@ namespace UnityEngine
         public Transform root => parentT == null ? this : parentT.root;
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
-        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
         public Vector3 lossyScale => parentT == null ? localScale : Vector3.Scale(parentT.lossyScale, localScale);
 

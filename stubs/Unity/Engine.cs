@@ -25,7 +25,6 @@ namespace UnityEngine
         static (string name, AsyncOperation op)? pendingScene;
         internal static string activeScene = "";
         internal static int frameCount;
-        public static event Action OnFrame;
 
         /// <summary>Registers the builder that creates a scene's objects (the host's part).</summary>
         public static void RegisterScene(string name, Action build) => scenes[name] = build;
@@ -327,7 +326,6 @@ namespace UnityEngine
         {
             float at => Time.time >= at - 1e-6f,
             AsyncOperation op => op.isDone,
-            Coroutine other => other.done,
             _ => co.frame < frameCount,
         };
 
@@ -416,7 +414,6 @@ namespace UnityEngine
                 if (Ready(co)) Advance(co);
             }
             DG.Tweening.DOTween.Update(dt);
-            try { OnFrame?.Invoke(); } catch (Exception e) { Report(e); }
             foreach (var d in toDestroy.ToList())
             {
                 if (Time.time < d.at - 1e-6f) continue;

@@ -46,7 +46,6 @@ namespace UnityEngine
         }
 
         public void SetFloat(string name, float value) => floats[name] = value;
-        public float GetFloat(string name) => floats.TryGetValue(name, out var v) ? v : 0;
         public void SetTextureOffset(string name, Vector2 value) => offsets[name] = value;
     }
 
@@ -91,9 +90,8 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         internal float startSize = 1, startLifetime = 5;
-        public bool isPlaying { get; private set; }
         public int playCount { get; private set; }
-        public void Play() { isPlaying = true; playCount++; }
+        public void Play() => playCount++;
         public MainModule main => new MainModule(this);
 
         public struct MainModule
@@ -135,7 +133,7 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
-        public Vector3 torque { get; private set; }
+        Vector3 torque;
         public void AddTorque(Vector3 t) => torque += t;
     }
 
