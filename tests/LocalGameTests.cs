@@ -62,7 +62,7 @@ namespace Tests
             Assert.Equal(new Vector3(5, 0, 2), map.GetComponentsInChildren<Transform>().Single(t => t.name == "dangao1(Clone)").localPosition);
             Assert.Equal(33, map.GetComponentsInChildren<Floor1>().Length);
             Assert.Equal(2 * 6 + 2 * 7 + 2, map.GetComponentsInChildren<Transform>().Count(t => t.name == "wall(Clone)"));
-            Assert.Equal((new Vector2Int(4, 1), new Vector2Int(4, 1)), (level.mapCellGOs[1][4].Pos, new Vector2Int(4, 1)));
+            Assert.Equal(new Vector2Int(4, 1), level.mapCellGOs[1][4].Pos);
             Assert.Equal(new Vector3(1, 0, 2), Character("blue_guowang").transform.localPosition);
             Assert.Equal(new Vector3(6, 0, 2), Character("red_guowang").transform.localPosition);
             Assert.Equal(new Vector3(0, 0, 0), Character("blue_normal").transform.localPosition);

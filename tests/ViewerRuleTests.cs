@@ -126,8 +126,7 @@ namespace Tests
             first.map.grid = new[] { new[] { C(W), C(W), C(G) }, new[] { C(W), C(G), C(G) }, new[] { C(G), C(G), C(G) } };
             Load(first);
             Engine.Step(1);
-            int Shape(int x, int y) => Object.FindFirstObjectByType<LevelPanelController>() == null ? -1 :
-                GameObject.Find("Map").GetComponentsInChildren<WallDark>().Single(w => w.Pos == new Vector2Int(x, y)).wallShapes.FindIndex(s => s.activeSelf);
+            int Shape(int x, int y) => GameObject.Find("Map").GetComponentsInChildren<WallDark>().Single(w => w.Pos == new Vector2Int(x, y)).wallShapes.FindIndex(s => s.activeSelf);
             Assert.Equal((7, 1, 2), (Shape(0, 0), Shape(1, 0), Shape(0, 1)));
 
             var grid = first.map.grid.Select(r => r.Select(c => C(c.terrain)).ToArray()).ToArray();

@@ -110,6 +110,8 @@ namespace Tests
         public void V6_GameState_MovesCellsPlayersAndTheHud()
         {
             StartMatch();
+            // The pickup effect goes back to its pool a second after the item is picked up.
+            Assert.True(Until(() => Engine.Roots.Any(r => r.name == "pickup(Clone)" && r.transform.localPosition == new Vector3(1, 0, 2))));
             Assert.True(Until(() => World.Text("Canvas/BlueShare") == "75%" && World.Text("Canvas/BlueTeam/P1/Speed") == "3"));
             Assert.Equal("25%", World.Text("Canvas/RedShare"));
             Assert.Equal("(Cocoa Ltd)Truffles", World.Text("Canvas/BlueTeamName"));
@@ -117,7 +119,6 @@ namespace Tests
             Assert.Equal(("2", "1", "4"), (World.Text("Canvas/BlueTeam/P1/BombCount"), World.Text("Canvas/BlueTeam/P1/BombRange"), World.Text("Canvas/BlueTeam/P1/TotalOwnPoint")));
             Assert.Equal(4, MapObjects("boomfire").Length);
             Assert.DoesNotContain(MapObjects("zhadan"), b => b.activeSelf && b.transform.localPosition == new Vector3(5, 0, 5));
-            Assert.Contains(Engine.Roots, r => r.name == "pickup(Clone)" && r.transform.localPosition == new Vector3(1, 0, 2));
             var p3 = MapObjects("bluecandy").Select(g => g.GetComponent<NetPlayer>()).Single(p => p.player.id == 3);
             Assert.True(Until(() => p3.transform.localPosition == new Vector3(3.5f, 0, 4.5f), 3));
             Assert.Equal(Vector3.forward, p3.transform.forward);

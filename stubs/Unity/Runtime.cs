@@ -118,7 +118,7 @@ namespace UnityEngine
             }
             else
             {
-                o = (Object)Activator.CreateInstance(type == typeof(Object) ? typeof(Texture2D) : type, true);
+                o = (Object)Activator.CreateInstance(type, true);
                 o.name = Path.GetFileNameWithoutExtension(file);
             }
             return loaded[key] = o;
