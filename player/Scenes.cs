@@ -159,7 +159,7 @@ namespace GameHost
             var t = m.transform;
             TMP_InputField Input(string name) => Add<TMP_InputField>(name, t);
             (m.WidthInput, m.LengthInput, m.NameInput, m.BGMInput, m.TotalTimeInput) = (Input("Width"), Input("Length"), Input("Name"), Input("Bgm"), Input("TotalTime"));
-            m.StyleInput = Dropdown("Style", t, "Sweet", "Dark", "Huanghun", "Alice");
+            m.StyleInput = Dropdown("Style", t, "Sweet", "Dark");
             m.LocalMaps = Dropdown("LocalMaps", t);
             (m.CreateButton, m.SaveButton, m.LoadButton, m.AddBornPointButton) =
                 (Add<Button>("Create", t), Add<Button>("Save", t), Add<Button>("Load", t), Add<Button>("AddBornPoint", t));

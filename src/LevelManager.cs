@@ -328,7 +328,7 @@ public class LevelManager : MonoBehaviour
                 var cell = go.GetComponent<MapCellGameobject>();
                 if (cell == null)
                 {
-                    cell = go.AddComponent<MapCellGameobject>();
+                    continue;
                 }
                 cell.Pos = new Vector2Int(j, i);
                 mapCellGOs[i][j] = cell;

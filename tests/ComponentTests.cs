@@ -132,7 +132,7 @@ namespace Tests
             Engine.Step(1);
             Input.SetKey(KeyCode.Space, false);
             var file = Assert.Single(Directory.GetFiles(World.DataPath, "*.png"));
-            var ms = double.Parse(Path.GetFileNameWithoutExtension(file), System.Globalization.CultureInfo.InvariantCulture);
+            var ms = double.Parse(Path.GetFileNameWithoutExtension(file));
             Assert.InRange(ms, before - 1, before + 5000);
             Assert.Equal(new byte[] { 137, 80, 78, 71 }, File.ReadAllBytes(file).Take(4));
             Assert.Equal(4, photo.cropCamera.targetTexture.width);

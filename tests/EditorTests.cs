@@ -117,7 +117,6 @@ namespace Tests
             var names = m.LocalMaps.options.Select(o => o.text).ToList();
             Assert.Contains("edit-load", names);
             m.LocalMaps.value = names.IndexOf("edit-load");
-            if (names.IndexOf("edit-load") == 0) m.LocalMaps.onValueChanged.Invoke(0);
             Assert.Equal(("2", "3", "edit-load", "90"), (m.WidthInput.text, m.LengthInput.text, m.NameInput.text, m.TotalTimeInput.text));
             Assert.Equal(6, Cells(m).Length);
             Assert.Equal(AreaType.mist, Cells(m)[5].GetAreaType());

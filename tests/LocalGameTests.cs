@@ -12,12 +12,13 @@ namespace Tests
     {
         const int G = (int)AreaType.ground, W = (int)AreaType.wall2, M = (int)AreaType.mist;
 
-        /// <summary>5 rows of 7: a wall at (3,2), a box at (5,2); born points blue (1,2), red (6,2), blue (0,0), red (1,4).</summary>
+        /// <summary>5 rows of 7: a wall at (3,2), a box at (5,2), a void cell at (6,4); born points blue (1,2), red (6,2), blue (0,0), red (1,4).</summary>
         static void WriteMap(float totalTime = 30)
         {
             var cells = Enumerable.Range(0, 5).Select(i => Enumerable.Range(0, 7).Select(j => new MapCellData { AreaType = (AreaType)G }).ToArray()).ToArray();
             cells[2][3].AreaType = (AreaType)W;
             cells[2][5].AreaType = (AreaType)M;
+            cells[4][6].AreaType = AreaType.void1;
             var map = new Map
             {
                 MapName = "lg", MapStyle = MapStyle.Sweet, Width = 5, Length = 7, MapCells = cells, TotalTime = totalTime,
@@ -60,7 +61,7 @@ namespace Tests
             var map = GameObject.Find("Map");
             Assert.Equal(new Vector3(3, 0, 2), map.GetComponentsInChildren<Transform>().Single(t => t.name == "wall1(Clone)").localPosition);
             Assert.Equal(new Vector3(5, 0, 2), map.GetComponentsInChildren<Transform>().Single(t => t.name == "dangao1(Clone)").localPosition);
-            Assert.Equal(33, map.GetComponentsInChildren<Floor1>().Length);
+            Assert.Equal(32, map.GetComponentsInChildren<Floor1>().Length);
             Assert.Equal(2 * 6 + 2 * 7 + 2, map.GetComponentsInChildren<Transform>().Count(t => t.name == "wall(Clone)"));
             Assert.Equal(new Vector2Int(4, 1), level.mapCellGOs[1][4].Pos);
             Assert.Equal(new Vector3(1, 0, 2), Character("blue_guowang").transform.localPosition);
@@ -179,7 +180,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Burst_StopsAtTheMapEdge_BeforeAWall_AndAfterABoxItBreaks()
+        public void Burst_StopsAtTheMapEdge_BeforeAWall_AndAfterABoxItBreaks_AndLeavesVoidCellsUnpainted()
         {
             Start(play: false);
             Menu("CreateLevelEditor");
@@ -188,7 +189,7 @@ namespace Tests
             level.BurstBoom(new Boom { Owner = Character("red_guowang"), Pos = new Vector2Int(6, 2), Range = 3, PropData = new PropData() });
             var red = Enumerable.Range(0, 5).SelectMany(y => Enumerable.Range(0, 7).Select(x => (x, y)))
                 .Where(p => Owner(level, p.x, p.y) == OwnershipStatus.OwnershipRed).ToList();
-            Assert.Equal(new[] { (6, 0), (6, 1), (6, 2), (6, 3), (6, 4) }, red.OrderBy(p => p).ToArray());
+            Assert.Equal(new[] { (6, 0), (6, 1), (6, 2), (6, 3) }, red.OrderBy(p => p).ToArray());
             Assert.Null(level.mapCellGOs[2][5]);
             Engine.StepSeconds(0.6f);
             Assert.True(box == null);

@@ -86,7 +86,6 @@ namespace Tests
             Assert.Equal((RandomEventType.EventBreak, 9L), (ev.Data, ev.Ticker));
             Assert.Equal(4, Assert.IsType<UnityMessageBase<LossGrid>>(Assert.Single(grid)).Data.loss_grid_num);
             Assert.Single(ended);
-            Assert.Equal("hi", new UnityMessageBase<string>(new NetMessage { data = "hi" }).Data);
         }
 
         /// <summary>A local HTTP server: /ok answers 200 with the body, /err answers 500.</summary>

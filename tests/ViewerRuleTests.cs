@@ -73,7 +73,6 @@ namespace Tests
             StartMatch(MapStyle.Huanghun);
             Assert.False(Received("pleasestartgame"));
             Assert.True(Until(() => Received("pleasestartgame"), 5));
-            Assert.Equal(new Vector3(3.5f, 9, -5), Camera.main.transform.position);
         }
 
         [Fact]

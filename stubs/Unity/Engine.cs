@@ -325,7 +325,6 @@ namespace UnityEngine
         static bool Ready(Coroutine co) => co.waitFor switch
         {
             float at => Time.time >= at - 1e-6f,
-            AsyncOperation op => op.isDone,
             _ => co.frame < frameCount,
         };
 

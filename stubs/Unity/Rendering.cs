@@ -116,10 +116,7 @@ namespace UnityEngine
         public void Stop() => isPlaying = false;
     }
 
-    public class Collider : Component
-    {
-        public bool enabled { get; set; } = true;
-    }
+    public class Collider : Component { }
 
     public class CharacterController : Collider
     {

@@ -90,7 +90,6 @@ namespace UnityEngine
         static void Write(string kind, object m) { if (unityLogger.logEnabled) Console.Error.WriteLine($"[{kind}] {m}"); }
         public static void Log(object message) => Write("Log", message);
         public static void LogError(object message) => Write("Error", message);
-        public static void LogException(Exception exception) => Write("Exception", exception);
     }
 
     public static class Resources

@@ -9,10 +9,10 @@ using UnityEngine;
 namespace DG.Tweening
 {
     public delegate void TweenCallback();
-    public enum Ease { Unset, Linear, OutQuad }
-    public enum LoopType { Restart, Yoyo, Incremental }
+    public enum Ease { Linear, OutQuad }
+    public enum LoopType { Restart, Yoyo }
     public enum PathType { Linear, CatmullRom }
-    public enum PathMode { Ignore, Full3D, TopDown2D, Sidescroller2D }
+    public enum PathMode { Full3D }
 
     public abstract class Tween
     {
@@ -44,7 +44,6 @@ namespace DG.Tweening
 
     public class Tweener : Tween
     {
-        internal Func<Vector3> getter;
         internal Action<Vector3> setter;
         internal Vector3 start, end;
         internal override void Apply(float t) => setter(start + (end - start) * t);
@@ -108,7 +107,7 @@ namespace DG.Tweening
             DOTween.Add(new Tweener
             {
                 target = target, duration = duration, start = target.localScale, end = endValue,
-                getter = () => target.localScale, setter = v => target.localScale = v,
+                setter = v => target.localScale = v,
             });
 
         public static PathTweener DOPath(this Transform target, Vector3[] path, float duration, PathType pathType = PathType.Linear, PathMode pathMode = PathMode.Full3D) =>
