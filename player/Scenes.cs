@@ -152,7 +152,7 @@ namespace GameHost
 
         static void MapEditor()
         {
-            Add<Camera>("Main Camera").gameObject.tag = "MainCamera";
+            MainCamera();
             Object.Instantiate(Resources.Load<GameObject>("UI/ToastCanvas"));
             var m = Add<CreateMapManager>("Canvas");
             m.gameObject.AddComponent<Canvas>();

@@ -34,8 +34,7 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             Engine.Instantiate(original, null, false, (position, rotation));
 
-        public static void Destroy(Object obj) => Destroy(obj, 0);
-        public static void Destroy(Object obj, float t) => Engine.Destroy(obj, t);
+        public static void Destroy(Object obj) => Engine.Destroy(obj);
         public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
 
         public static void DontDestroyOnLoad(Object target)

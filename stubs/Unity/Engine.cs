@@ -17,7 +17,7 @@ namespace UnityEngine
         internal static readonly List<GameObject> roots = new();
         internal static int BuildingAsset;
         static bool loadingScene;
-        static readonly List<(Object obj, float at)> toDestroy = new();
+        static readonly List<Object> toDestroy = new();
         static readonly List<Coroutine> coroutines = new();
         static readonly List<(MonoBehaviour target, string method, float at)> invokes = new();
         static readonly ConcurrentQueue<Action> posted = new();
@@ -234,10 +234,9 @@ namespace UnityEngine
         }
 
         // ---------------------------------------------------------------- Destroy
-        internal static void Destroy(Object obj, float t)
+        internal static void Destroy(Object obj)
         {
-            if (obj == null) return;
-            toDestroy.Add((obj, Time.time + t));
+            if (obj != null) toDestroy.Add(obj);
         }
 
         internal static void DestroyNow(Object obj)
@@ -415,9 +414,8 @@ namespace UnityEngine
             DG.Tweening.DOTween.Update(dt);
             foreach (var d in toDestroy.ToList())
             {
-                if (Time.time < d.at - 1e-6f) continue;
                 toDestroy.Remove(d);
-                DestroyNow(d.obj);
+                DestroyNow(d);
             }
             if (pendingScene != null) FinishSceneLoad();
         }

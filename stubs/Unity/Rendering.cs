@@ -4,8 +4,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
+using StbImageWriteSharp;
 
 namespace UnityEngine
 {
@@ -166,41 +166,12 @@ namespace UnityEngine
         public void ReadPixels(Rect source, int destX, int destY) => Array.Clear(pixels);
         public void Apply() { }
 
+        /// <summary>A real PNG of the pixels, encoded by StbImageWriteSharp.</summary>
         public byte[] EncodeToPNG()
         {
             var png = new MemoryStream();
-            png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
-            var ihdr = new MemoryStream();
-            WriteInt(ihdr, width); WriteInt(ihdr, height);
-            ihdr.Write(new byte[] { 8, 6, 0, 0, 0 });
-            Chunk(png, "IHDR", ihdr.ToArray());
-            var raw = new MemoryStream();
-            for (int y = height - 1; y >= 0; y--)
-            {
-                raw.WriteByte(0);
-                raw.Write(pixels, y * width * 4, width * 4);
-            }
-            var z = new MemoryStream();
-            using (var zs = new ZLibStream(z, CompressionLevel.Optimal, true)) zs.Write(raw.ToArray());
-            Chunk(png, "IDAT", z.ToArray());
-            Chunk(png, "IEND", Array.Empty<byte>());
+            new ImageWriter().WritePng(pixels, width, height, ColorComponents.RedGreenBlueAlpha, png);
             return png.ToArray();
-        }
-
-        static void WriteInt(Stream s, int v) => s.Write(new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v });
-
-        static void Chunk(Stream s, string type, byte[] data)
-        {
-            WriteInt(s, data.Length);
-            var body = System.Text.Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
-            s.Write(body);
-            uint crc = 0xFFFFFFFF;
-            foreach (var b in body)
-            {
-                crc ^= b;
-                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
-            }
-            WriteInt(s, (int)~crc);
         }
     }
 
