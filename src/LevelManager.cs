@@ -256,7 +256,7 @@ public class LevelManager : MonoBehaviour
     //倒计时
     IEnumerator UpdateTime()
     {
-        while (gameTime >= 0)
+        while (gameTime > 0)
         {
             float t = Mathf.Ceil(gameTime);
             yield return new WaitForSeconds(0.5f);

@@ -238,6 +238,7 @@ public class LevelNetManager
             }
             itemRains.Clear();
             GameManager.Instance.SendStartGame();
+            finish?.Invoke();
         }
     }
 
@@ -252,7 +253,7 @@ public class LevelNetManager
     {
         if (mapObjectParent != null)
         {
-            GameObject.Destroy(mapObjectParent);
+            GameObject.Destroy(mapObjectParent.gameObject);
             mapObjectParent = null;
         }
         var mapGo = new GameObject();
@@ -578,9 +579,9 @@ public class LevelNetManager
             case RandomEventType.EventLightningBean:
                 resName = "shandiandou";
                 break;
-            // EventNone leaves resName empty, but the fireworks and banner load below still run.
+            // EventNone has no banner, so nothing is shown.
             case RandomEventType.EventNone:
-                break;
+                return;
         } 
         Object.FindFirstObjectByType<YanhuaManager>().Play(true);
         var go = Object.Instantiate(Resources.Load<GameObject>(string.Format("UI/Event/{0}", resName)));

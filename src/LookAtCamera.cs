@@ -14,11 +14,9 @@ public class LookAtCamera : MonoBehaviour
 
         if (target != null)
         {
-            // Faces the camera, then copies its right and up axes so the object stays aligned with
+            // Faces the camera, with the camera's up axis as its own so the object stays upright on
             // the screen.
-            transform.forward = target.position - transform.position;
-            transform.right = target.right;
-            transform.up = target.up;
+            transform.rotation = Quaternion.LookRotation(target.position - transform.position, target.up);
         }
     }
 }

@@ -61,6 +61,7 @@ public class Player : MapGameObject
         this.MoveController.CanMove = false;
         this.MoveController.moveS = 0;
 
+        CancelInvoke("EnableMove");
         Invoke("EnableMove", 2);
     }
 

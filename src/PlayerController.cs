@@ -10,6 +10,6 @@ public class PlayerController : MonoBehaviour
     {
         float x = Input.GetAxis("Horizontal");
         float z = Input.GetAxis("Vertical");
-        GetComponent<Rigidbody>().AddTorque(new Vector3(x, 0, z) * Speed * Time.deltaTime);
+        GetComponent<Rigidbody>().AddTorque(new Vector3(z, 0, -x) * Speed * Time.deltaTime);
     }
 }

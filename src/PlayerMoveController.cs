@@ -153,14 +153,16 @@ public class PlayerMoveController : MonoBehaviour
     }
 
     /// <summary>
-    /// Does not clear lastMoves, so moving again at the previous speed does not turn the particles
-    /// and run animation back on.
+    /// Stops the player in the idle state; lastMoves is set to that stop, so moving again turns the
+    /// particles and run animation back on.
     /// </summary>
     public void Reset()
     {
         this.CanMove = false;
         this.moveParticle.Open = false;
-        this.animator?.SetBool("walk", false);
+        this.animator?.SetBool("idle", true);
+        this.animator?.SetBool((Owner.teamType == TeamType.P1 ? "run1" : "run3"), false);
+        this.lastMoves = 0;
     }
 
 

@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// The instance is set in Awake and cleared in OnDestroy, so it is null before Awake and after
-/// destruction. When there are two instances, the later one wins.
+/// The instance is set in Awake and cleared in its own OnDestroy, so it is null before Awake and
+/// after destruction. When there are two instances, the later one wins.
 /// </summary>
 public class SingletonMonobehaviour<T> : MonoBehaviour where T : SingletonMonobehaviour<T>
 {
@@ -23,7 +23,8 @@ public class SingletonMonobehaviour<T> : MonoBehaviour where T : SingletonMonobe
 
     protected void OnDestroy()
     {
-        instancce = null;
+        if (instancce == this)
+            instancce = null;
     }
 
 }

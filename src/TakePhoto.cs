@@ -35,4 +35,10 @@ public class TakePhoto : MonoBehaviour
             File.WriteAllBytes(Application.dataPath + "/" +(System.DateTime.UtcNow- new System.DateTime(1970,1,1,0,0,0,0)).TotalMilliseconds.ToString()+ ".png", bytes);
         }
     }
+
+    void OnDestroy()
+    {
+        Destroy(renderTexture);
+        Destroy(texture2D);
+    }
 }

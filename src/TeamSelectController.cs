@@ -188,6 +188,11 @@ public class TeamSelectController : MonoBehaviour, IPointerEnterHandler, IPointe
     {
         TeamName.text = "";
         teamStateIcon.gameObject.SetActive(false);
+        if (CheckTeamHealthCor != null)
+        {
+            StopCoroutine(CheckTeamHealthCor);
+            CheckTeamHealthCor = null;
+        }
         ClearResult();
     }
 

@@ -57,7 +57,17 @@ namespace Tests
             Assert.Contains("boom", Viewer.Sounds());
             audio.PlayBgm("");
             Assert.Equal("default_bgm", GameObject.Find("bgmSource").GetComponent<AudioSource>().clip.name);
+
+            var earlier = new GameObject("Earlier").AddComponent<Center>();
+            var later = new GameObject("Later").AddComponent<Center>();
+            UnityEngine.Object.Destroy(earlier.gameObject);
+            Engine.Step(1);
+            Assert.Same(later, Center.Instance);
+            UnityEngine.Object.Destroy(later.gameObject);
         }
+
+        /// <summary>A singleton of its own, so the game's MessageCenter stays in place.</summary>
+        class Center : SingletonMonobehaviour<Center> { }
 
         [Fact]
         public void C3_Effects_OverFrames()
@@ -69,8 +79,12 @@ namespace Tests
             var follow = Load("UI/PlayerUIFollow").GetComponent<UiFollowSpaceWorld>();
             (follow.Target, follow.TargetRect) = (target, GameObject.Find("Canvas").transform as RectTransform);
             target.position = new Vector3(0, 0, 12.5f);
+            var billboard = new GameObject("Billboard").AddComponent<LookAtCamera>().transform;
+            billboard.position = new Vector3(0, 0, 5);
             Engine.Step(1);
             Assert.Equal(0.75f, follow.transform.localScale.x, 3);
+            Assert.Equal(-1f, billboard.forward.z, 3);
+            Assert.Equal(1f, billboard.up.y, 3);
             target.position = new Vector3(0, 0, 3);
             Engine.Step(1);
             Assert.Equal(1f, follow.transform.localScale.x, 3);

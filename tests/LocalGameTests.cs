@@ -137,12 +137,15 @@ namespace Tests
             Hold(0.02f, KeyCode.Return);
             Engine.StepSeconds(1.1f);
             Assert.Equal(("0%", "100%"), (World.Text("Canvas/BlueShare"), World.Text("Canvas/RedShare")));
+            Input.SetKey(KeyCode.W, true);
             Engine.StepSeconds(2);
             Assert.Contains("红方胜利", World.Toasts());
             var blue = Character("blue_normal");
+            var stoppedAt = blue.transform.localPosition;
             Assert.False(blue.MoveController.CanMove);
+            Assert.Equal((false, true), (blue.GetComponent<Animator>().GetBool("run1"), blue.GetComponent<Animator>().GetBool("idle")));
             Hold(0.5f, KeyCode.W);
-            Assert.Equal(Vector3.zero, blue.transform.localPosition);
+            Assert.Equal(stoppedAt, blue.transform.localPosition);
         }
 
         [Fact]

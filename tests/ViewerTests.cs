@@ -104,6 +104,13 @@ namespace Tests
             Assert.Equal("sweet_bgm", GameObject.Find("bgmSource").GetComponent<AudioSource>().clip.name);
             var rig = Engine.Roots.Single(r => r.GetComponent<CandyCharacterUIState>()?.PlayerId == 3);
             Assert.Same(World.Find("Canvas/BlueTeam/P1/Avatar").GetComponent<RawImage>().texture, rig.GetComponentInChildren<Camera>(true).targetTexture);
+
+            // The scene is already active: the players are updated in place and the caller still hears the load finish.
+            bool finished = false;
+            Game.levelManager.LoadMapGameobjects(SampleInit(), () => finished = true);
+            Assert.True(finished);
+            // Closing the socket ends the server's script, so no match message reaches a later test.
+            Home();
         }
 
         [Fact]

@@ -267,6 +267,7 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine) => Engine.StopCoroutine(routine);
         public void StopAllCoroutines() => Engine.StopCoroutines(this);
         public void Invoke(string methodName, float time) => Engine.Invoke(this, methodName, time);
+        public void CancelInvoke(string methodName) => Engine.CancelInvoke(this, methodName);
     }
 
     public sealed class Coroutine

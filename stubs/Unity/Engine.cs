@@ -328,6 +328,7 @@ namespace UnityEngine
         };
 
         internal static void Invoke(MonoBehaviour target, string method, float time) => invokes.Add((target, method, Time.time + time));
+        internal static void CancelInvoke(MonoBehaviour target, string method) => invokes.RemoveAll(i => i.target == target && i.method == method);
 
         // ---------------------------------------------------------------- scenes and quit
         internal static AsyncOperation LoadScene(string name)
