@@ -29,6 +29,8 @@ namespace Tests
 
         static LevelManager Start(float totalTime = 30, bool play = true)
         {
+            // Closes the socket, and with it any match script an earlier viewer test started.
+            Viewer.Home();
             WriteMap(totalTime);
             GameHost.Scenes.Register("lg");
             Engine.LoadSceneNow("LocalGame");

@@ -109,8 +109,6 @@ namespace Tests
             bool finished = false;
             Game.levelManager.LoadMapGameobjects(SampleInit(), () => finished = true);
             Assert.True(finished);
-            // Closing the socket ends the server's script, so no match message reaches a later test.
-            Home();
         }
 
         [Fact]
