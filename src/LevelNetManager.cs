@@ -301,7 +301,7 @@ public class LevelNetManager
             ResultController.gameObject.SetActive(true);
         }
         // A result received before the page exists is stored by SetResult and applied here.
-        if(result != null) ResultController.InitDate(result);
+        if(result != null) ResultController.InitData(result);
         GameManager.Instance.audioManager.CloseBgm();
         GameManager.Instance.audioManager.PlayAudio("Audio/win",0.8f);
     }
@@ -311,7 +311,7 @@ public class LevelNetManager
         // Stored so LoadResultPage can apply it if the page does not exist yet.
         this.result = result;
         if (ResultController != null)
-            ResultController.InitDate(result);
+            ResultController.InitData(result);
     }
 
     public void ItemRain(ItemRainItem[] items)

@@ -270,19 +270,19 @@ public class LevelPanelController : MonoBehaviour
         {
             if (players[i].id == redP1.id)
             {
-                RedTeam.P1.UpdateDate(players[i], redP1Score);
+                RedTeam.P1.UpdateData(players[i], redP1Score);
             }
             else if (players[i].id == redP2.id)
             {
-                RedTeam.P2.UpdateDate(players[i], redP2Score);
+                RedTeam.P2.UpdateData(players[i], redP2Score);
             }
             else if (players[i].id == blueP1.id)
             {
-                BlueTeam.P1.UpdateDate(players[i], blueP1Score);
+                BlueTeam.P1.UpdateData(players[i], blueP1Score);
             }
             else if (players[i].id == blueP2.id)
             {
-                BlueTeam.P2.UpdateDate(players[i], blueP2Score);
+                BlueTeam.P2.UpdateData(players[i], blueP2Score);
             }
         }
     }

@@ -32,7 +32,7 @@ public class NetPlayer : MapGameObject
         UpdateTransform();
         UpdateAnimator();
         playerState.UpdateState(player);
-        UpdataMovePertical();
+        UpdateMoveParticle();
     }
 
     public void UpdateTransform()
@@ -107,7 +107,7 @@ public class NetPlayer : MapGameObject
     }
 
 
-    public void UpdataMovePertical()
+    public void UpdateMoveParticle()
     {
         // Trail size follows boot count: none at 0 or below, size 1 for 1 to 4, size 2 for 5 or
         // more.

@@ -24,7 +24,7 @@ public class PlayerCardUI : MonoBehaviour
     private int speed = -1;
     private int totalOwnPoint = -1;
 
-    public void UpdateDate(UnityPlayer player, int ownerScore)
+    public void UpdateData(UnityPlayer player, int ownerScore)
     {
         // Any counter going up triggers the happy reaction, including the first update, because
         // every field starts at -1.

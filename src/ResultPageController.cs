@@ -19,7 +19,7 @@ public class ResultPageController : MonoBehaviour
         BackMainMenuButton.onClick.AddListener(BackMainMenu);
     }
 
-    public void InitDate(GameResult result)
+    public void InitData(GameResult result)
     {
 
         // Equal occupy counts mean the match was decided another way, so kills and props are shown

@@ -100,7 +100,7 @@ namespace Tests
             Load(SampleInit());
             var page = Object.Instantiate(Resources.Load<GameObject>("UI/ResultPage")).GetComponent<ResultPageController>();
             TeamResultInfo Team(Team t, int grids, string style) => new TeamResultInfo { teamtype = t, occupycount = grids, style = style, teamname = t.ToString() };
-            page.InitDate(new GameResult { winner = Team(global::Team.TeamRed, 3, "redcandy"), loser = Team(global::Team.TeamBlue, 1, "bluecandy") });
+            page.InitData(new GameResult { winner = Team(global::Team.TeamRed, 3, "redcandy"), loser = Team(global::Team.TeamBlue, 1, "bluecandy") });
             Assert.Equal(("75%", "25%"), (page.RedTeamResult.RateText.text, page.BlueTeamResult.RateText.text));
             Assert.True(page.RedTeamResult.WinIcon.gameObject.activeSelf);
             Assert.False(page.BlueTeamResult.WinIcon.gameObject.activeSelf);
@@ -110,7 +110,7 @@ namespace Tests
                 .Single(t => t.name == "CryParticle(Clone)");
             Assert.Equal("Bip002 Head", cry.parent.name);
 
-            page.InitDate(new GameResult { winner = Team(global::Team.TeamBlue, 0, "bluecandy"), loser = Team(global::Team.TeamRed, 0, "redcandy") });
+            page.InitData(new GameResult { winner = Team(global::Team.TeamBlue, 0, "bluecandy"), loser = Team(global::Team.TeamRed, 0, "redcandy") });
             Assert.Equal(("50%", "50%"), (page.BlueTeamResult.RateText.text, page.RedTeamResult.RateText.text));
             Assert.False(page.GridCount.activeSelf);
             Assert.True(page.KillCount.activeSelf && page.PropCount.activeSelf);
