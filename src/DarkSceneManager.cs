@@ -30,14 +30,14 @@ public class DarkSceneManager : MonoBehaviour
 
     public void RefreshShape()
     {
-        // This dictionary is cleared but never filled in the code shown.
+        // This dictionary is cleared but never filled.
         wallDarkMap.Clear();
         // Passing true includes inactive walls, so hidden neighbours still count as links.
         var wds = GameManager.Instance.levelManager.mapObjectParent.GetComponentsInChildren<WallDark>(true);
         // A linear search for each lookup, so a full refresh is O(n²) in the number of walls.
-        WallDark GetWd(int z, int y)
+        WallDark GetWd(int x, int y)
         {
-            return wds.FirstOrDefault(wd => wd.Pos.x == z && wd.Pos.y == y);
+            return wds.FirstOrDefault(wd => wd.Pos.x == x && wd.Pos.y == y);
         }
         for(int i = 0; i < wds.Length; i++)
         {

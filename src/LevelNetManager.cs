@@ -56,69 +56,69 @@ public class LevelNetManager
         AreaShapeDic = new Dictionary<TerrainType, List<string>>();
         MapAreaShapeDics = new Dictionary<MapStyle, Dictionary<TerrainType, List<string>>>();
         itemDics = new Dictionary<MapStyle, Dictionary<ItemType, string>>();
-        var tempd0 = new Dictionary<TerrainType, List<string>>();
-        tempd0.Add(TerrainType.TerrainEmpty,new List<string>(){"empty"});
-        tempd0.Add(TerrainType.TerrainGrass,new List<string>(){"floor1"});
-        tempd0.Add(TerrainType.TerrainRock,new List<string>(){"floor2"});
-        tempd0.Add(TerrainType.TerrainSand,new List<string>(){"floor3"});
-        tempd0.Add(TerrainType.TerrainWall,new List<string>(){"Sweet/wall","Sweet/baichui"});
-        tempd0.Add(TerrainType.TerrainBox,new List<string>(){"Sweet/dangao1","Sweet/dangao2","Sweet/bangbangtang","Sweet/xianrenzhang"});
-        MapAreaShapeDics.Add(MapStyle.Sweet,tempd0);
+        var sweetShapes = new Dictionary<TerrainType, List<string>>();
+        sweetShapes.Add(TerrainType.TerrainEmpty,new List<string>(){"empty"});
+        sweetShapes.Add(TerrainType.TerrainGrass,new List<string>(){"floor1"});
+        sweetShapes.Add(TerrainType.TerrainRock,new List<string>(){"floor2"});
+        sweetShapes.Add(TerrainType.TerrainSand,new List<string>(){"floor3"});
+        sweetShapes.Add(TerrainType.TerrainWall,new List<string>(){"Sweet/wall","Sweet/baichui"});
+        sweetShapes.Add(TerrainType.TerrainBox,new List<string>(){"Sweet/dangao1","Sweet/dangao2","Sweet/bangbangtang","Sweet/xianrenzhang"});
+        MapAreaShapeDics.Add(MapStyle.Sweet,sweetShapes);
         
-        var tempd1 = new Dictionary<TerrainType, List<string>>();
-        tempd1.Add(TerrainType.TerrainEmpty,new List<string>(){"empty"});
-        tempd1.Add(TerrainType.TerrainGrass,new List<string>(){"Dark/floor1Dark"});
-        tempd1.Add(TerrainType.TerrainRock,new List<string>(){"Dark/floor2Dark"});
-        tempd1.Add(TerrainType.TerrainSand,new List<string>(){"Dark/floor3Dark"});
-        tempd1.Add(TerrainType.TerrainWall,new List<string>(){"Dark/WallDark","Dark/yinyue"});
-        tempd1.Add(TerrainType.TerrainBox,new List<string>(){"Dark/DarkCell1","Dark/DarkCell2","Dark/DarkCell3","Dark/DarkCell4"});
-        MapAreaShapeDics.Add(MapStyle.Dark,tempd1);
+        var darkShapes = new Dictionary<TerrainType, List<string>>();
+        darkShapes.Add(TerrainType.TerrainEmpty,new List<string>(){"empty"});
+        darkShapes.Add(TerrainType.TerrainGrass,new List<string>(){"Dark/floor1Dark"});
+        darkShapes.Add(TerrainType.TerrainRock,new List<string>(){"Dark/floor2Dark"});
+        darkShapes.Add(TerrainType.TerrainSand,new List<string>(){"Dark/floor3Dark"});
+        darkShapes.Add(TerrainType.TerrainWall,new List<string>(){"Dark/WallDark","Dark/yinyue"});
+        darkShapes.Add(TerrainType.TerrainBox,new List<string>(){"Dark/DarkCell1","Dark/DarkCell2","Dark/DarkCell3","Dark/DarkCell4"});
+        MapAreaShapeDics.Add(MapStyle.Dark,darkShapes);
         
-        var tempd2 = new Dictionary<TerrainType, List<string>>();
-        tempd2.Add(TerrainType.TerrainEmpty,new List<string>(){"empty"});
-        tempd2.Add(TerrainType.TerrainGrass,new List<string>(){"floor1"});
-        tempd2.Add(TerrainType.TerrainRock,new List<string>(){"floor2"});
-        tempd2.Add(TerrainType.TerrainSand,new List<string>(){"floor3"});
-        tempd2.Add(TerrainType.TerrainWall,new List<string>(){"Huanghun/wall","Huanghun/fengche"});
-        tempd2.Add(TerrainType.TerrainBox,new List<string>(){"Huanghun/lihe","Huanghun/lihe1","Huanghun/aixin","Huanghun/xianrenzhang"});
-        MapAreaShapeDics.Add(MapStyle.Huanghun,tempd2);
+        var huanghunShapes = new Dictionary<TerrainType, List<string>>();
+        huanghunShapes.Add(TerrainType.TerrainEmpty,new List<string>(){"empty"});
+        huanghunShapes.Add(TerrainType.TerrainGrass,new List<string>(){"floor1"});
+        huanghunShapes.Add(TerrainType.TerrainRock,new List<string>(){"floor2"});
+        huanghunShapes.Add(TerrainType.TerrainSand,new List<string>(){"floor3"});
+        huanghunShapes.Add(TerrainType.TerrainWall,new List<string>(){"Huanghun/wall","Huanghun/fengche"});
+        huanghunShapes.Add(TerrainType.TerrainBox,new List<string>(){"Huanghun/lihe","Huanghun/lihe1","Huanghun/aixin","Huanghun/xianrenzhang"});
+        MapAreaShapeDics.Add(MapStyle.Huanghun,huanghunShapes);
         
-        var tempd3 = new Dictionary<TerrainType, List<string>>();
-        tempd3.Add(TerrainType.TerrainEmpty,new List<string>(){"empty"});
-        tempd3.Add(TerrainType.TerrainGrass,new List<string>(){"floor1"});
-        tempd3.Add(TerrainType.TerrainRock,new List<string>(){"floor2"});
-        tempd3.Add(TerrainType.TerrainSand,new List<string>(){"floor3"});
-        tempd3.Add(TerrainType.TerrainWall,new List<string>(){"Alice/wall","Alice/hongmen"});
-        tempd3.Add(TerrainType.TerrainBox,new List<string>(){"Alice/mogu","Alice/mogu2","Alice/muzhuang","Alice/xianrenzhang"});
-        MapAreaShapeDics.Add(MapStyle.Alice,tempd3);
+        var aliceShapes = new Dictionary<TerrainType, List<string>>();
+        aliceShapes.Add(TerrainType.TerrainEmpty,new List<string>(){"empty"});
+        aliceShapes.Add(TerrainType.TerrainGrass,new List<string>(){"floor1"});
+        aliceShapes.Add(TerrainType.TerrainRock,new List<string>(){"floor2"});
+        aliceShapes.Add(TerrainType.TerrainSand,new List<string>(){"floor3"});
+        aliceShapes.Add(TerrainType.TerrainWall,new List<string>(){"Alice/wall","Alice/hongmen"});
+        aliceShapes.Add(TerrainType.TerrainBox,new List<string>(){"Alice/mogu","Alice/mogu2","Alice/muzhuang","Alice/xianrenzhang"});
+        MapAreaShapeDics.Add(MapStyle.Alice,aliceShapes);
 
-        var itemDic1 = new Dictionary<ItemType, string>();
-        itemDic1.Add(ItemType.ItemBombPack,"boomprop");
-        itemDic1.Add(ItemType.ItemCandyShield,"heartprop");
-        itemDic1.Add(ItemType.ItemSweetPotion,"yaoshuiprop");
-        itemDic1.Add(ItemType.ItemAgilityBoots,"feixueprop");
-        itemDics.Add(MapStyle.Sweet,itemDic1);
+        var sweetItems = new Dictionary<ItemType, string>();
+        sweetItems.Add(ItemType.ItemBombPack,"boomprop");
+        sweetItems.Add(ItemType.ItemCandyShield,"heartprop");
+        sweetItems.Add(ItemType.ItemSweetPotion,"yaoshuiprop");
+        sweetItems.Add(ItemType.ItemAgilityBoots,"feixueprop");
+        itemDics.Add(MapStyle.Sweet,sweetItems);
         
-        var itemDic2 = new Dictionary<ItemType, string>();
-        itemDic2.Add(ItemType.ItemBombPack,"boompropDark");
-        itemDic2.Add(ItemType.ItemCandyShield,"heartprop");
-        itemDic2.Add(ItemType.ItemSweetPotion, "yaoshuiprop");
-        itemDic2.Add(ItemType.ItemAgilityBoots,"feixueprop");
-        itemDics.Add(MapStyle.Dark,itemDic2);
+        var darkItems = new Dictionary<ItemType, string>();
+        darkItems.Add(ItemType.ItemBombPack,"boompropDark");
+        darkItems.Add(ItemType.ItemCandyShield,"heartprop");
+        darkItems.Add(ItemType.ItemSweetPotion, "yaoshuiprop");
+        darkItems.Add(ItemType.ItemAgilityBoots,"feixueprop");
+        itemDics.Add(MapStyle.Dark,darkItems);
         
-        var itemDic3 = new Dictionary<ItemType, string>();
-        itemDic3.Add(ItemType.ItemBombPack,"boomprop");
-        itemDic3.Add(ItemType.ItemCandyShield,"heartprop");
-        itemDic3.Add(ItemType.ItemSweetPotion, "yaoshuiprop");
-        itemDic3.Add(ItemType.ItemAgilityBoots,"feixueprop");
-        itemDics.Add(MapStyle.Huanghun,itemDic3);
+        var huanghunItems = new Dictionary<ItemType, string>();
+        huanghunItems.Add(ItemType.ItemBombPack,"boomprop");
+        huanghunItems.Add(ItemType.ItemCandyShield,"heartprop");
+        huanghunItems.Add(ItemType.ItemSweetPotion, "yaoshuiprop");
+        huanghunItems.Add(ItemType.ItemAgilityBoots,"feixueprop");
+        itemDics.Add(MapStyle.Huanghun,huanghunItems);
         
-        var itemDic4 = new Dictionary<ItemType, string>();
-        itemDic4.Add(ItemType.ItemBombPack,"boomprop");
-        itemDic4.Add(ItemType.ItemCandyShield,"heartprop");
-        itemDic4.Add(ItemType.ItemSweetPotion, "yaoshuiprop");
-        itemDic4.Add(ItemType.ItemAgilityBoots,"feixueprop");
-        itemDics.Add(MapStyle.Alice,itemDic4);
+        var aliceItems = new Dictionary<ItemType, string>();
+        aliceItems.Add(ItemType.ItemBombPack,"boomprop");
+        aliceItems.Add(ItemType.ItemCandyShield,"heartprop");
+        aliceItems.Add(ItemType.ItemSweetPotion, "yaoshuiprop");
+        aliceItems.Add(ItemType.ItemAgilityBoots,"feixueprop");
+        itemDics.Add(MapStyle.Alice,aliceItems);
     }
 
     /// <summary>
@@ -126,26 +126,26 @@ public class LevelNetManager
     /// </summary>
     public string GetSceneName(MapStyle style)
     {
-        var senceName = "";
+        var sceneName = "";
         switch (style)
         {
             case MapStyle.Sweet:
-                senceName = "Sweet";
+                sceneName = "Sweet";
                 break;
             case MapStyle.Dark:
-                senceName = "Dark";
+                sceneName = "Dark";
                 break;
             case MapStyle.Huanghun:
-                senceName = "Huanghun";
+                sceneName = "Huanghun";
                 break;
             case MapStyle.Alice:
-                senceName = "Alice";
+                sceneName = "Alice";
                 break;
             default:
-                senceName = "Sweet";
+                sceneName = "Sweet";
                 break;
         }
-        return senceName;
+        return sceneName;
     }
     
     /// <summary>
@@ -153,38 +153,38 @@ public class LevelNetManager
     /// </summary>
     public string GetCharacterBasePath(MapStyle style)
     {
-        var senceName = "";
+        var basePath = "";
         switch (style)
         {
             case MapStyle.Sweet:
-                senceName = "Character";
+                basePath = "Character";
                 break;
             case MapStyle.Dark:
-                senceName = "Character/dark";
+                basePath = "Character/dark";
                 break;
             case MapStyle.Huanghun:
-                senceName = "Character";
+                basePath = "Character";
                 break;
             default:
-                senceName = "Character";
+                basePath = "Character";
                 break;
         }
-        return senceName;
+        return basePath;
     }
     
     public void LoadMapGameobjects(FirstUnity firstData,System.Action finish = null)
     {
         map = firstData.map;
-        var mapStyle = GetSceneName(map.mapstyle);
+        var sceneName = GetSceneName(map.mapstyle);
         CharacterBasePath = GetCharacterBasePath(map.mapstyle);
         var curSceen = SceneManager.GetActiveScene();
-        if (curSceen.name != mapStyle)
+        if (curSceen.name != sceneName)
         {
             Resources.UnloadUnusedAssets();
             // Everything below must wait for the new scene; the camera, canvas and
             // LevelPanelController found here belong to it, and finding them earlier would return
             // objects from the old scene.
-            SceneManager.LoadSceneAsync(mapStyle).completed += (op) =>
+            SceneManager.LoadSceneAsync(sceneName).completed += (op) =>
             {
                 InitCamera();
 
@@ -207,10 +207,10 @@ public class LevelNetManager
 
                 // If the scene has a PathFollower, the start request waits for its Finish event;
                 // otherwise it is sent at once.
-                var PathFollower = Object.FindFirstObjectByType<PathFollower>();
-                if (PathFollower != null)
+                var pathFollower = Object.FindFirstObjectByType<PathFollower>();
+                if (pathFollower != null)
                 {
-                    PathFollower.Finish += () =>
+                    pathFollower.Finish += () =>
                     {
                         GameManager.Instance.SendStartGame();
                     };
@@ -663,12 +663,12 @@ public class LevelNetManager
             }
 
             GameObject objectEffect = CreateLossGridEffect() ;
-            var aotodes = objectEffect.GetComponent<AutoInnerPool>();
-            if (aotodes == null)
+            var autoInnerPool = objectEffect.GetComponent<AutoInnerPool>();
+            if (autoInnerPool == null)
             {
-                aotodes =  objectEffect.AddComponent<AutoInnerPool>();
+                autoInnerPool =  objectEffect.AddComponent<AutoInnerPool>();
             }
-            aotodes.DelayTime = 3f;
+            autoInnerPool.DelayTime = 3f;
             var effect = objectEffect.GetComponent<LossGridEffect>();
             effect.Init();
             effect.SetData(player.player.team, num,add);

@@ -147,8 +147,8 @@ public class RequestGather
             {
                 if (resp.StatusCode == 200)
                 {
-                    MatchInfo regionType = JsonConvert.DeserializeObject<MatchInfo>(resp.DataAsText);
-                    success?.Invoke(regionType);
+                    MatchInfo matchInfo = JsonConvert.DeserializeObject<MatchInfo>(resp.DataAsText);
+                    success?.Invoke(matchInfo);
                 }
                 else
                 {
@@ -189,9 +189,9 @@ public class RequestGather
                  fail?.Invoke(new ErrorMessage(resp));
              }
          });
-        CheckTeamHealthRequest request1 = new CheckTeamHealthRequest();
-        request1.team_id = teamId;
-        request.UploadSettings.UploadStream = new JSonDataStream<CheckTeamHealthRequest>(request1);
+        CheckTeamHealthRequest healthRequest = new CheckTeamHealthRequest();
+        healthRequest.team_id = teamId;
+        request.UploadSettings.UploadStream = new JSonDataStream<CheckTeamHealthRequest>(healthRequest);
         request.Send();
     }
 
