@@ -50,7 +50,7 @@ public class CandyCharacterResultState : AbCharacterResultState
         // Win hides the cry effect if a defeat has created one.
         if (cry != null)
         {
-            cry.gameObject.SetActive(false);
+            cry.SetActive(false);
         }
     }
 }

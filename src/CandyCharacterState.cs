@@ -209,7 +209,7 @@ public class CandyCharacterState : PlayerStateAbstract
             isSoulSwap = false;
             if(soulSwapGO != null)
             {
-                Destroy(soulSwapGO.gameObject);
+                Destroy(soulSwapGO);
                 soulSwapGO = null;
             }
         }

@@ -149,8 +149,7 @@ public class CreateMapManager: MonoBehaviour
             }
             try
             {
-                var dur = float.Parse(TotalTimeInput.text);
-                tempMap.TotalTime = dur;
+                tempMap.TotalTime = float.Parse(TotalTimeInput.text);
             }
             catch (Exception)
             {
@@ -247,7 +246,7 @@ public class CreateMapManager: MonoBehaviour
                 for (int j = 0; j < map.Length; j++)
                 {
                     var go = Instantiate(CellPrefab, CellViewParent);
-                    go.gameObject.SetActive(true);
+                    go.SetActive(true);
                     var template = go.GetComponent<MapCellPrefab>();
                     mapCellPrefabs[i][j] = template;
                     template.Init();
@@ -351,7 +350,7 @@ public class CreateMapManager: MonoBehaviour
             }
         }
 
-        var view = (Instantiate(BornPointPrefab, BornPointParent).GetComponent<BornPointView>());
+        var view = Instantiate(BornPointPrefab, BornPointParent).GetComponent<BornPointView>();
         if(view != null)
 		{
             view.SetText(pos);
@@ -403,7 +402,7 @@ public class CreateMapManager: MonoBehaviour
                     }
                     else
                     {
-                        var view = (Instantiate(BornPointPrefab, BornPointParent).GetComponent<BornPointView>());
+                        var view = Instantiate(BornPointPrefab, BornPointParent).GetComponent<BornPointView>();
                         if (view != null)
                         {
                             view.SetText(bps[i]);

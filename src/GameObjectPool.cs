@@ -70,7 +70,7 @@ public class GameObjectPool
     {
         if(GO != null)
         {
-            GO.gameObject.SetActive(false);
+            GO.SetActive(false);
             GO.transform.SetParent(PoolParent.transform);
             GO.transform.localPosition = Vector3.zero;
             GO.transform.localRotation = Quaternion.identity;

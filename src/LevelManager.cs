@@ -258,7 +258,6 @@ public class LevelManager : MonoBehaviour
     {
         while (gameTime > 0)
         {
-            float t = Mathf.Ceil(gameTime);
             yield return new WaitForSeconds(0.5f);
         }
 
@@ -536,7 +535,7 @@ public class LevelManager : MonoBehaviour
     {
         if (CurrentMap.MapStyle == MapStyle.Dark) name = "dark/" + name;
         GameObject g = Instantiate(Resources.Load<GameObject>("Character/" + name), mapObjectParent.transform);
-        g.gameObject.SetActive(true);
+        g.SetActive(true);
         // The UI view model is parked far off the map at (1000, 1000, 1000).
         g.transform.localPosition = new Vector3(1000, 1000, 1000);
     }
@@ -551,7 +550,7 @@ public class LevelManager : MonoBehaviour
         }
         GameObject g = Instantiate(cache[d.PropName], mapObjectParent.transform);
         // Stays inactive after setup; showing it is left to PropGameObject.Show.
-        g.gameObject.SetActive(false);
+        g.SetActive(false);
         g.transform.localPosition = new Vector3(d.position.x, 0, d.position.y);
         var data = g.GetComponentInChildren<PropGameObject>(true);
         // Prefabs without a PropGameObject get one added so every prop carries its data.

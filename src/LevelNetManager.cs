@@ -675,7 +675,7 @@ public class LevelNetManager
             
             objectEffect.transform.SetParent(spaceUIRoot);
             objectEffect.transform.localScale = Vector3.one;
-            objectEffect.gameObject.SetActive(true);
+            objectEffect.SetActive(true);
             
             // Rebuilds the layout at once so the new effect is placed correctly in this frame.
             LayoutRebuilder.ForceRebuildLayoutImmediate(spaceUIRoot.transform as RectTransform);

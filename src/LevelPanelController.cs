@@ -292,9 +292,7 @@ public class LevelPanelController : MonoBehaviour
     {
         if (LevelManager.CurrentMap != null)
         {
-            var w = LevelManager.CurrentMap;
-
-            levelManager.LoadLevel(w);
+            levelManager.LoadLevel(LevelManager.CurrentMap);
 
             levelManager.StartGame();
         }
@@ -315,7 +313,7 @@ public class LevelPanelController : MonoBehaviour
         // Loads the prefab from "<CharacterBasePath>/<style>UI" under Resources.
         var res = Instantiate(Resources.Load<GameObject>(string.Format("{0}/{1}UI",
             GameManager.Instance.levelManager.CharacterBasePath, player.style)));
-        res.gameObject.SetActive(true);
+        res.SetActive(true);
 
         // Puts the rig far from the scene so its avatar camera sees only the character.
         res.transform.localPosition = new Vector3(1000f, 1000f, 1000f);

@@ -29,7 +29,7 @@ public class PlayerMoveController : MonoBehaviour
         ParticleSystem p = Instantiate(Resources.Load<GameObject>("particles/movePaticle"), transform).GetComponent<ParticleSystem>();
         moveParticle.p = p;
         moveParticle.timeSpine = 0.2f;
-        p.transform.localPosition = new Vector3(0, 0, 0);
+        p.transform.localPosition = Vector3.zero;
         p.transform.localEulerAngles = new Vector3(0, 90, 0);
         Owner = GetComponent<Player>();
 

@@ -11,7 +11,7 @@ public class PropBoomEffect : MonoBehaviour
     /// </summary>
     private void OnEnable()
     {
-        mesh.gameObject.SetActive(true);
+        mesh.SetActive(true);
         mesh.transform.DOScale(Vector3.one * 2.0f, 0.3f).From(Vector3.one).SetEase(Ease.Linear)
         .OnComplete(() =>
         {

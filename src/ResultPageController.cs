@@ -37,7 +37,7 @@ public class ResultPageController : MonoBehaviour
         // 75 and 25.
         if (result.winner.occupycount != 0 || result.loser.occupycount != 0)
         {
-            p1Rate = System.Math.Round(((float)result.winner.occupycount / ((float)result.winner.occupycount + (float)result.loser.occupycount)) * 100, 1);
+            p1Rate = System.Math.Round(((float)result.winner.occupycount / (result.winner.occupycount + result.loser.occupycount)) * 100, 1);
             p2Rate = System.Math.Round(100 - p1Rate, 1);
 
         }

@@ -39,8 +39,7 @@ public class Test : MonoBehaviour
         string json = System.IO.File.ReadAllText(Application.streamingAssetsPath + $"/Maps/{MapName}.json");
         if (json != null)
         {
-            Map levemCfg = JsonConvert.DeserializeObject<Map>(json);
-            levelConfig = levemCfg;
+            levelConfig = JsonConvert.DeserializeObject<Map>(json);
         }
     }
 
