@@ -12,7 +12,7 @@ namespace Tests
         static GameObject Load(string path) => UnityEngine.Object.Instantiate(Resources.Load<GameObject>(path));
 
         [Fact]
-        public void C1_Toast_ShowsForTwoSeconds_ThenServesTheNextToast()
+        public void Toast_ShowsForTwoSeconds_ThenServesTheNextToast()
         {
             Engine.LoadSceneNow("HomeScene");
             var manager = Load("UI/ToastCanvas").GetComponent<ToastManager>();
@@ -29,7 +29,7 @@ namespace Tests
         }
 
         [Fact]
-        public void C2_Pools_HandBackReturnedObjects_AndAudioReusesFinishedSources()
+        public void Pools_HandBackReturnedObjects_AndAudioReusesFinishedSources()
         {
             var pool = GameManager.Instance.gameObjectPoolManager;
             var fire = pool.GetObject("Particles/boomfire");
@@ -70,7 +70,7 @@ namespace Tests
         class Center : SingletonMonobehaviour<Center> { }
 
         [Fact]
-        public void C3_Effects_OverFrames()
+        public void Effects_OverFrames()
         {
             Engine.LoadSceneNow("Sweet");
             var camera = new GameObject("Eye").AddComponent<Camera>();
@@ -134,7 +134,7 @@ namespace Tests
         }
 
         [Fact]
-        public void C4_TakePhoto_SpaceWritesAPngInsideDataPath()
+        public void TakePhoto_SpaceWritesAPngInsideDataPath()
         {
             Engine.LoadSceneNow("HomeScene");
             var photo = new GameObject("Photo").AddComponent<TakePhoto>();
@@ -153,7 +153,7 @@ namespace Tests
         }
 
         [Fact]
-        public void C5_Portraits_TimeTheirStates_AndSwapMaterials()
+        public void Portraits_TimeTheirStates_AndSwapMaterials()
         {
             Engine.LoadSceneNow("HomeScene");
             var rig = Load("Character/redcandyUI");

@@ -38,7 +38,7 @@ namespace Tests
         }
 
         [Fact]
-        public void E1_NewMap_OfNormalCells_NeedsWidthAndLength()
+        public void NewMap_OfNormalCells_NeedsWidthAndLength()
         {
             var m = Editor();
             NewMap(m, "", "4");
@@ -52,7 +52,7 @@ namespace Tests
         }
 
         [Fact]
-        public void E2_CellEditing_AreaTypeTintsTheCell_AndIsSavedWithTheShape()
+        public void CellEditing_AreaTypeTintsTheCell_AndIsSavedWithTheShape()
         {
             var m = Editor();
             NewMap(m, "2", "3");
@@ -66,7 +66,7 @@ namespace Tests
         }
 
         [Fact]
-        public void E3_BornPoints_AddEditDelete_AndTextThatIsNoNumberReadsAsZero()
+        public void BornPoints_AddEditDelete_AndTextThatIsNoNumberReadsAsZero()
         {
             var m = Editor();
             NewMap(m, "4", "4");
@@ -82,7 +82,7 @@ namespace Tests
         }
 
         [Fact]
-        public void E4_Save_WritesTheMapFile_OrToastsWhatIsMissing()
+        public void Save_WritesTheMapFile_OrToastsWhatIsMissing()
         {
             var m = Editor();
             m.SaveButton.onClick.Invoke();
@@ -103,7 +103,7 @@ namespace Tests
         }
 
         [Fact]
-        public void E5_Load_ListsTheSavedMaps_AndOpensOne()
+        public void Load_ListsTheSavedMaps_AndOpensOne()
         {
             var m = Editor();
             NewMap(m, "2", "3");
@@ -124,7 +124,7 @@ namespace Tests
         }
 
         [Fact]
-        public void E6_View_WheelZooms_RResets_AndTheFullMapToggleSwapsSpriteAndOffset()
+        public void View_WheelZooms_RResets_AndTheFullMapToggleSwapsSpriteAndOffset()
         {
             var m = Editor();
             Input.Scroll(2);

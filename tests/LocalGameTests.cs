@@ -57,7 +57,7 @@ namespace Tests
         static OwnershipStatus Owner(LevelManager level, int x, int y) => level.mapCellGOs[y][x]?.OwnershipStatus ?? OwnershipStatus.OwnershipNone;
 
         [Fact]
-        public void L1_LoadSavedMap_BuildsCellsWallsCharactersCamerasAndViewDropdown()
+        public void LoadSavedMap_BuildsCellsWallsCharactersCamerasAndViewDropdown()
         {
             var level = Start();
             var map = GameObject.Find("Map");
@@ -76,7 +76,7 @@ namespace Tests
         }
 
         [Fact]
-        public void L2_AfterTheStart_WASDMovesBlue_ArrowsMoveRed_InEightDirections()
+        public void AfterTheStart_WASDMovesBlue_ArrowsMoveRed_InEightDirections()
         {
             Start();
             var blue = Character("blue_guowang");
@@ -106,7 +106,7 @@ namespace Tests
         }
 
         [Fact]
-        public void L3_Bomb_BurstsAfterASecond_PaintsTheCells_StunsPlayers_AndGoes()
+        public void Bomb_BurstsAfterASecond_PaintsTheCells_StunsPlayers_AndGoes()
         {
             var level = Start();
             Engine.StepSeconds(4.1f);
@@ -132,7 +132,7 @@ namespace Tests
         }
 
         [Fact]
-        public void L4_TheShareFollowsPaintedCells_AndTheResultComesWhenTimeRunsOut()
+        public void TheShareFollowsPaintedCells_AndTheResultComesWhenTimeRunsOut()
         {
             var level = Start(totalTime: 3);
             Engine.StepSeconds(4.1f);
@@ -151,7 +151,7 @@ namespace Tests
         }
 
         [Fact]
-        public void L5_ViewDropdown_SwitchesCameras()
+        public void ViewDropdown_SwitchesCameras()
         {
             var level = Start();
             World.Find("Canvas/ViewDrop").GetComponent<TMPro.TMP_Dropdown>().value = 3;
@@ -170,7 +170,7 @@ namespace Tests
         }
 
         [Fact]
-        public void L6_ContextMenus_LoadWithoutStarting_AndWriteADefaultMap()
+        public void ContextMenus_LoadWithoutStarting_AndWriteADefaultMap()
         {
             Start(play: false);
             Menu("CreateLevelEditor");

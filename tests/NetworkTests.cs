@@ -30,7 +30,7 @@ namespace Tests
         }
 
         [Fact]
-        public void V14_BinaryPacketsSplitOrJoinedAreDecodedAndDispatched()
+        public void BinaryPacketsSplitOrJoinedAreDecodedAndDispatched()
         {
             var client = GameManager.Instance.networkClient;
             var got = Listen(UnityMessageGather.CountTime);
@@ -49,7 +49,7 @@ namespace Tests
         }
 
         [Fact]
-        public void C2_MessageCenterDeliversToEveryListenerOnTheMainThread()
+        public void MessageCenterDeliversToEveryListenerOnTheMainThread()
         {
             var center = SingletonMonobehaviour<MessageCenter>.Instance;
             int a = 0, b = 0;
@@ -68,7 +68,7 @@ namespace Tests
         }
 
         [Fact]
-        public void C2_DispatchMapsServerNamesAndTypesPayloads()
+        public void DispatchMapsServerNamesAndTypesPayloads()
         {
             // The game's own handlers need a level; only the dispatch is under test here.
             GameManager.Instance.UnRegisterMessages();

@@ -16,7 +16,7 @@ namespace Tests
         static readonly Color Good = new Color(0.2f, 0.8f, 0.3f), Bad = new Color(0.9f, 0.2f, 0.2f);
 
         [Fact]
-        public void V1_TeamList_FillsBothSelectors_AndAFailedRequestShowsAToast()
+        public void TeamList_FillsBothSelectors_AndAFailedRequestShowsAToast()
         {
             Home();
             Assert.Equal(new[] { "(Sugar Co)Lollipops", "(Cocoa Ltd)Truffles", "(Mint Inc)Peppermints" },
@@ -29,7 +29,7 @@ namespace Tests
         }
 
         [Fact]
-        public void V2_TeamSearch_HoverOpens_TypingFilters_LeavingCloses()
+        public void TeamSearch_HoverOpens_TypingFilters_LeavingCloses()
         {
             Home();
             var selector = World.Find("Canvas/HomePage/BlueTeam").GetComponent<TeamSelectController>();
@@ -47,7 +47,7 @@ namespace Tests
         }
 
         [Fact]
-        public void V3_TeamPick_SetsTheName_PollsHealth_AndTakesTheTeamFromTheOtherSide()
+        public void TeamPick_SetsTheName_PollsHealth_AndTakesTheTeamFromTheOtherSide()
         {
             Home();
             Pick("BlueTeam", 1);
@@ -68,7 +68,7 @@ namespace Tests
         }
 
         [Fact]
-        public void V4_StartMatch_NeedsBothTeams_ChecksHealth_ThenOpensTheSocketAndAsksForTheMap()
+        public void StartMatch_NeedsBothTeams_ChecksHealth_ThenOpensTheSocketAndAsksForTheMap()
         {
             Home();
             ClickStart();
@@ -86,7 +86,7 @@ namespace Tests
         }
 
         [Fact]
-        public void V5_LevelLoad_BuildsCellsPlayersAndHud_ThenAsksToStart()
+        public void LevelLoad_BuildsCellsPlayersAndHud_ThenAsksToStart()
         {
             StartMatch();
             Assert.True(Until(() => Received("pleasestartgame")));
@@ -112,7 +112,7 @@ namespace Tests
         }
 
         [Fact]
-        public void V6_GameState_MovesCellsPlayersAndTheHud()
+        public void GameState_MovesCellsPlayersAndTheHud()
         {
             StartMatch();
             // The pickup effect goes back to its pool a second after the item is picked up.
@@ -133,7 +133,7 @@ namespace Tests
         }
 
         [Fact]
-        public void V7_Countdown_ShowsMinutesAndSeconds()
+        public void Countdown_ShowsMinutesAndSeconds()
         {
             StartMatch();
             Assert.True(Until(() => World.Text("Canvas/LastTime") == "02:05"));
@@ -141,7 +141,7 @@ namespace Tests
         }
 
         [Fact]
-        public void V8_RandomEvent_ShowsBannerFireworksAndSound()
+        public void RandomEvent_ShowsBannerFireworksAndSound()
         {
             StartMatch();
             Assert.True(Until(() => GameObject.Find("tangdoukuaipao(Clone)") != null));
@@ -151,7 +151,7 @@ namespace Tests
         }
 
         [Fact]
-        public void V9_ItemRain_OneEffectPerNewPosition()
+        public void ItemRain_OneEffectPerNewPosition()
         {
             StartMatch();
             Assert.True(Until(() => MapObjects("itemrain").Length == 2));
@@ -159,7 +159,7 @@ namespace Tests
         }
 
         [Fact]
-        public void V10_GridLossAndGain_LabelInTheTeamColourFollowsThePlayer()
+        public void GridLossAndGain_LabelInTheTeamColourFollowsThePlayer()
         {
             StartMatch();
             Assert.True(Until(() => GameObject.Find("3_uifollow") != null));
@@ -173,7 +173,7 @@ namespace Tests
         }
 
         [Fact]
-        public void V11_Result_ShowsBothTeams_PlaysTheWinSound_AndGoesBackHome()
+        public void Result_ShowsBothTeams_PlaysTheWinSound_AndGoesBackHome()
         {
             StartMatch();
             Assert.True(Until(() => GameObject.Find("ResultPage(Clone)") != null));
@@ -191,7 +191,7 @@ namespace Tests
         }
 
         [Fact]
-        public void V12_LastGameEnded_GoesHome_ClosesTheSocket_AndDoesNotReconnect()
+        public void LastGameEnded_GoesHome_ClosesTheSocket_AndDoesNotReconnect()
         {
             StartMatch();
             Assert.True(Until(() => SceneManager.GetActiveScene().name == "HomeScene", 20));
@@ -200,14 +200,14 @@ namespace Tests
         }
 
         [Fact]
-        public void V13_Heartbeat_EachPingIsAnsweredWithPong()
+        public void Heartbeat_EachPingIsAnsweredWithPong()
         {
             StartMatch();
             Assert.True(Until(() => Received("pong"), 5));
         }
 
         [Fact]
-        public void V15_MatchInfo_ShowsWinsAndRound()
+        public void MatchInfo_ShowsWinsAndRound()
         {
             StartMatch();
             Assert.True(Until(() => World.Text("Canvas/TotalCount") == "第4局/共5局", 5));
@@ -215,7 +215,7 @@ namespace Tests
         }
 
         [Fact]
-        public void V16_ChangeView_ShowsOnePlayersCamera_OrTheOverview()
+        public void ChangeView_ShowsOnePlayersCamera_OrTheOverview()
         {
             Load(SampleInit());
             var level = Game.levelManager;
@@ -231,7 +231,7 @@ namespace Tests
         }
 
         [Fact]
-        public void V17_EscapeQuits_AndQuittingStopsTheNetworkThreads()
+        public void EscapeQuits_AndQuittingStopsTheNetworkThreads()
         {
             var player = Path.Combine(System.AppContext.BaseDirectory, "player.dll");
             var start = new ProcessStartInfo("dotnet", $"\"{player}\" HomeScene")
