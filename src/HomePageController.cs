@@ -115,8 +115,8 @@ public class HomePageController : MonoBehaviour
          GameManager.Instance.requestGather.CheckTeamHealth(blueTeamId,(bool health)=>{
             if(health)
             {
-                GameManager.Instance.requestGather.CheckTeamHealth(redTeamId,(bool a)=>{
-                    if(a)
+                GameManager.Instance.requestGather.CheckTeamHealth(redTeamId,(bool redHealth)=>{
+                    if(redHealth)
                     {
                         success?.Invoke();
                     }

@@ -475,10 +475,10 @@ public class LevelManager : MonoBehaviour
 
         players.Add(p1);
 
-        var p1GO = CreatePlayer("blue_normal", input, TeamType.P1, CurrentMap.BornPoints[2].Vector2());
+        var p1Normal = CreatePlayer("blue_normal", input, TeamType.P1, CurrentMap.BornPoints[2].Vector2());
         CreatePlayerUIView("blue_normalUI");
 
-        players.Add(p1GO);
+        players.Add(p1Normal);
 
    
 
@@ -490,9 +490,9 @@ public class LevelManager : MonoBehaviour
 
         players.Add(p2);
 
-        var p2GO = CreatePlayer("red_normal", p2_input, TeamType.P2, CurrentMap.BornPoints[3].Vector2());
+        var p2Normal = CreatePlayer("red_normal", p2_input, TeamType.P2, CurrentMap.BornPoints[3].Vector2());
         CreatePlayerUIView("red_normalUI");
-        players.Add(p2GO);
+        players.Add(p2Normal);
 
         levelPanelController.InitViewDrop();
     }
@@ -512,17 +512,17 @@ public class LevelManager : MonoBehaviour
 
         GameObject cameraRoot = new GameObject();
         CameraFollow cameraFollow = cameraRoot.AddComponent<CameraFollow>();
-        GameObject go1 = new GameObject();
-        Camera c = go1.AddComponent<Camera>();
-        go1.transform.SetParent(cameraRoot.transform);
+        GameObject cameraGo = new GameObject();
+        Camera c = cameraGo.AddComponent<Camera>();
+        cameraGo.transform.SetParent(cameraRoot.transform);
         cameraFollow.target = player.transform;
 
         // Camera sits 4 up and 5 behind the followed root, tilted 25 degrees down, and starts
         // disabled until ChangeView selects it.
-        go1.transform.localPosition = new Vector3(0, 4, -5);
+        cameraGo.transform.localPosition = new Vector3(0, 4, -5);
         c.transform.localEulerAngles = new Vector3(25, 0, 0);
         cameraRoot.name = player.teamType.ToString();
-        go1.name = player.teamType.ToString();
+        cameraGo.name = player.teamType.ToString();
         c.enabled = false;
 
         playerCamera.Add(c);

@@ -129,10 +129,10 @@ public class LevelPanelController : MonoBehaviour
     /// </summary>
     public void OnCountTimeMessage(UnityMessageBase message)
     {
-        var da = message as UnityMessageBase<int>;
-        if (da != null)
+        var countMessage = message as UnityMessageBase<int>;
+        if (countMessage != null)
         {
-            var time = da.Data;
+            var time = countMessage.Data;
             LastTime.text = $"{(time / 60).ToString("00")}:{(time % 60).ToString("00")}";
         }
     }
